@@ -1,0 +1,8 @@
+namespace Utility
+{
+    public class M2KExdate
+    {
+        // Unix seconds.
+        public int nExdate;
+    }
+}
