@@ -23,8 +23,8 @@ namespace Utility
             {
                 lock (_lock)
                 {
-                    Directory.CreateDirectory(M2KUtil.getSettingPath());
-                    File.AppendAllText(M2KUtil.getSettingPath() + @"\OutlookSync.log", String.Format("{0:yyyy-MM-dd HH:mm:ss} [{1}] {2}{3}", DateTime.Now, level, message, Environment.NewLine));
+                    string folder = Directory.CreateDirectory(M2KUtil.getSettingPath()).FullName;
+                    File.AppendAllText(folder + @"\OutlookSync.log", String.Format("{0:yyyy-MM-dd HH:mm:ss} [{1}] {2}{3}", DateTime.Now, level, message, Environment.NewLine));
                 }
             }
             catch { }
