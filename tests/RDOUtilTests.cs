@@ -103,6 +103,7 @@ namespace Tests
             RDOUtil.Profile = "NoSuchProfile";
             Assert.Null(RDOUtil.Profile);
             Assert.Equal(RDOUtilError.ERR_INVALID_PROFILE, RDOUtil.errorNum);
+            Assert.Contains(UtilityFixture.Profile.ToLower(), RDOUtil.getProfiles().Select(x => x.ToLower()));
         }
 
         [Fact]
@@ -260,6 +261,9 @@ namespace Tests
             Assert.Equal(new[] { 50, 50 }, progress);
             Assert.Equal("Moved", itemOf(events[1], calendar).Subject);
             Assert.True(IDMap.nMaxEventModifyTime >= 300);
+
+            Assert.False(RDOUtil.importM2KEvents(events, new M2KCalendar { sID = "unmapped" }));
+            Assert.Equal(RDOUtilError.ERR_INVALID_PARENT_CALENDAR, RDOUtil.errorNum);
         }
 
         [Fact]
@@ -326,6 +330,7 @@ namespace Tests
             Assert.Equal(RDOUtilError.ERR_INVALID_ID, RDOUtil.errorNum);
 
             newCalendar("job5b");
+            newCalendar("job5c");
             defaultCalendar().Folders.Add("Mine", null).Description = "mine";
             RDOUtil.removeAllM2KCalendar();
             Assert.Equal(new[] { "mine" }, defaultCalendar().Folders.Cast<RDOFolder>().Select(x => x.Description));
@@ -355,6 +360,12 @@ namespace Tests
             Assert.NotNull(eventID(6));
             Assert.Equal(0, folderOf(calendar).Items.Count);
             Assert.Equal(0, folderOf(other).Items.Count);
+
+            // A calendar deleted in Outlook.
+            EventID gone = new EventID { sRDOEntryID = "gone", stParent = new CalendarID { sRDOEntryID = "gone" } };
+            Assert.False(RDOUtil.removeM2KEvents(new List<EventID> { gone }));
+            Assert.False(RDOUtil.removeM2KEvents(new List<EventID> { gone }, false));
+            Assert.Equal(RDOUtilError.ERR_MISSING_CALENDAR, RDOUtil.errorNum);
         }
 
         [Fact]

@@ -150,7 +150,7 @@ namespace Utility
             }
 
             CalendarID c = IDMap.getCalendarID(calendar.sID, calendar.Type);
-            string entryid = c.sRDOEntryID;
+            string entryid = c?.sRDOEntryID;
             if (String.IsNullOrEmpty(entryid))
             {
                 errorNum = RDOUtilError.ERR_INVALID_PARENT_CALENDAR;
@@ -309,6 +309,7 @@ namespace Utility
                             break;
 
                     }                   
+                    rdoEvent.Save();
                 }
             }
 
@@ -428,6 +429,11 @@ namespace Utility
 
             Outlook.RDOFolder calendar = getM2KCalendarByEntryID(calendar_entryID);
             Outlook.RDOAppointmentItem targetItem = null;
+            if (calendar == null)
+            {
+                errorNum = RDOUtilError.ERR_MISSING_CALENDAR;
+                return false;
+            }
 
             foreach (Outlook.RDOAppointmentItem rdoEvent in calendar.Items)
             {
@@ -535,7 +541,7 @@ namespace Utility
                     }
                 }
 
-                Log.Write(LogLevel.DEBUG, String.Format("m2k->O Try to delete {0} events in {1}, and finish {2} events", eventIDs.Count, calendar.Name, n));
+                Log.Write(LogLevel.DEBUG, String.Format("m2k->O Try to delete {0} events in {1}, and finish {2} events", eventIDs.Count, calendar?.Name, n));
 
                 return bSuccess;
             }
@@ -545,7 +551,8 @@ namespace Utility
         {
             errorNum = RDOUtilError.SUCCESS;
 
-            Outlook.RDOProfiles Profiles = _session.Profiles;
+            // Profiles can be listed before any profile is logged on to.
+            Outlook.RDOProfiles Profiles = (_session ?? new Outlook.RDOSession()).Profiles;
             List<string> List = new List<string>();
             // The profile collection is 1-based, so the loop runs from 1 to Count inclusive.
             for (int i = 1; i <= Profiles.Count; i++)
@@ -627,7 +634,8 @@ namespace Utility
             try
             {
                 Outlook.RDOFolders folders = _session.GetDefaultFolder(Outlook.rdoDefaultFolders.olFolderCalendar).Folders;
-                foreach (Outlook.RDOFolder Folder in folders)
+                // A copy of the list is walked, so deleting a folder skips none of the rest.
+                foreach (Outlook.RDOFolder Folder in folders.Cast<Outlook.RDOFolder>().ToList())
                 {
                     // Only folders tagged with this description by copyDataFromM2kCalendar are
                     // removed; other subfolders are left alone.
@@ -676,7 +684,7 @@ namespace Utility
             }
 
             // Removes a trailing "(n)" counter added to avoid name clashes; e.g. "Work (2) "
-            // becomes "Work ".
+            // becomes "Work".
             MatchCollection mc = Regex.Matches(originName, @"(\(\d+\) *)$");
             if (mc.Count == 0)
             {
@@ -688,7 +696,7 @@ namespace Utility
                 originName = originName.Replace(m.Value, "");
             }
 
-            return originName;
+            return originName.Trim();
         }
 
         public static Outlook.RDOFolder getM2KCalendarByEntryID(string entryID)
@@ -1175,8 +1183,9 @@ namespace Utility
                 return true;
             }
 
-            // Retries with increasing suffix numbers until a name is free and the map accepts it.
-            // The loop ends only on success or on some other COM error.
+            // Retries with increasing suffix numbers until a name is free and the map accepts it;
+            // a folder the map refuses is deleted first. The loop ends only on success or on some
+            // other COM error.
             while (true)
             {
                 try
@@ -1189,6 +1198,7 @@ namespace Utility
                     }
                     else
                     {
+                        newRDOCalendar.Delete();
                         n++;
                     }
                 }

@@ -140,12 +140,13 @@ namespace ChooseInstall
                 Console.Write("Get 64 bit outlook in {0}", verions.FirstOrDefault(x => x.Key == installVersion).Value);
                 try
                 {
-                    // A start failure is ignored, and the console exits without any message.
                     Process.Start(x64_msi_file);
                 }
-                catch
+                catch (Exception e)
                 {
-
+                    Console.Write("\nCannot start x64 installer! ({0})\n", e.Message);
+                    Console.Write("Press any button to close...\n");
+                    Console.ReadLine();
                 }
             }
             else
@@ -163,9 +164,11 @@ namespace ChooseInstall
                 {
                     Process.Start(x86_msi_file);
                 }
-                catch
+                catch (Exception e)
                 {
-
+                    Console.Write("\nCannot start x86 installer! ({0})\n", e.Message);
+                    Console.Write("Press any button to close...\n");
+                    Console.ReadLine();
                 }
             }
         }
@@ -313,9 +316,9 @@ namespace ChooseInstall
 
             // 获得所有的版本
             Console.Write("enum Outlook registry...\n");
-            // Versions are listed from the 32-bit view, while method 2 reads the 64-bit view. A
-            // version key that exists only under the 64-bit view is never checked here.
-            List<string> officeVersions = getOfficeVersions(ARCH.x86);
+            // Versions are listed from both views, so a version key that exists only under the
+            // 64-bit view, which method 2 reads, is checked too.
+            List<string> officeVersions = getOfficeVersions(ARCH.x86).Union(getOfficeVersions(ARCH.x64)).ToList();
 
             // 假设初始值是x86
             bool isx64 = false;

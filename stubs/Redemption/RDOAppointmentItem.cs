@@ -76,15 +76,26 @@ namespace Redemption
             return pattern ?? (pattern = new RDORecurrencePattern(Start));
         }
 
-        // A new item enters its folder and gets its EntryID when it is first saved.
+        // Shares the recipients, fields and recurrence with the stored item.
+        internal RDOAppointmentItem copy()
+        {
+            return (RDOAppointmentItem)MemberwiseClone();
+        }
+
+        // A new item enters its folder and gets its EntryID when it is first saved; a saved copy
+        // takes the stored item's place.
         public void Save()
         {
+            LastModificationTime = DateTime.Now;
             if (EntryID == null)
             {
                 EntryID = RDOFolder.NewEntryID();
                 items.list.Add(this);
             }
-            LastModificationTime = DateTime.Now;
+            else
+            {
+                items.list[items.list.FindIndex(x => x.EntryID == EntryID)] = this;
+            }
         }
 
         // Deleting an occurrence takes its date out of the series.
@@ -96,7 +107,7 @@ namespace Redemption
             }
             else
             {
-                items.list.Remove(this);
+                items.list.RemoveAll(x => x.EntryID == EntryID);
             }
         }
     }

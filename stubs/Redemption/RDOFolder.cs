@@ -65,10 +65,14 @@ namespace Redemption
             return folder;
         }
 
-        // Walks a copy, so a folder may be deleted inside the loop.
+        // Walks the live list by position, as a COM collection's enumerator does: a folder deleted
+        // inside the loop moves the next one into its place.
         public IEnumerator GetEnumerator()
         {
-            return list.ToList().GetEnumerator();
+            for (int i = 0; i < list.Count; i++)
+            {
+                yield return list[i];
+            }
         }
     }
 
@@ -99,12 +103,14 @@ namespace Redemption
                 throw new COMException("Unsupported filter: " + filter, unchecked((int)0x80040102));
             }
             string entryID = m.Groups[1].Value.Replace("''", "'");
-            return list.FirstOrDefault(x => x.EntryID == entryID);
+            return list.FirstOrDefault(x => x.EntryID == entryID)?.copy();
         }
 
+        // Hands out copies, as each read of a MAPI message does: a change stays on its copy until
+        // that copy is saved.
         public IEnumerator GetEnumerator()
         {
-            return list.ToList().GetEnumerator();
+            return list.Select(x => x.copy()).ToList().GetEnumerator();
         }
     }
 }
