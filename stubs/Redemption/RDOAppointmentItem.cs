@@ -86,7 +86,6 @@ namespace Redemption
         // takes the stored item's place.
         public void Save()
         {
-            LastModificationTime = DateTime.Now;
             if (EntryID == null)
             {
                 EntryID = RDOFolder.NewEntryID();
@@ -96,6 +95,7 @@ namespace Redemption
             {
                 items.list[items.list.FindIndex(x => x.EntryID == EntryID)] = this;
             }
+            LastModificationTime = DateTime.Now;
         }
 
         // Deleting an occurrence takes its date out of the series.
