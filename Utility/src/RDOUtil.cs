@@ -66,7 +66,6 @@ namespace Utility
                 return false;
             }
 
-            Tuple<string, M2KCalendarType> ID = new Tuple<string, M2KCalendarType>(M2Kcalendar.sID, M2Kcalendar.Type);
             string existEntryID = IDMap.M2KCalendarIDToEntryID(M2Kcalendar.sID, M2Kcalendar.Type);
             if (String.IsNullOrWhiteSpace(existEntryID))
             {
@@ -167,7 +166,6 @@ namespace Utility
                 return false;
             }
 
-            int nMetadata = calendar.nMetadata;
             int n = 0;
             int nCompleted = 0;
             // After the first full pass, only events changed after nNewestModifyTime are
@@ -243,7 +241,7 @@ namespace Utility
                 {
                     // Events fill the first half of the progress range (0 to 50); e.g. 30 of 60
                     // events gives 30 * 100 / 60 / 2 = 25.
-                    worker.ReportProgress(Convert.ToInt32((n * 100 / synList.Count)) / 2, new Tuple<string, M2KCalendarType>(calendar.sID, calendar.Type));
+                    worker.ReportProgress(n * 100 / synList.Count / 2, new Tuple<string, M2KCalendarType>(calendar.sID, calendar.Type));
                 }
             }
 
@@ -368,7 +366,7 @@ namespace Utility
                     copyDataFromEventToRDOItem(M2Kevent, newItem, !undo);
 
                     e.nLastModifyTime = M2Kevent.nLastModifyTime;
-                    e.nLastSyncTime = Util.datetime2Timestamp((DateTime)newItem.LastModificationTime);
+                    e.nLastSyncTime = Util.datetime2Timestamp(newItem.LastModificationTime);
                     // The map must point at the recreated item, or the next lookup by EntryID
                     // would miss and re-add a duplicate.
                     e.sRDOEntryID = newItem.EntryID;
@@ -734,8 +732,7 @@ namespace Utility
             {
                 // A null ID is treated as empty and quotes are escaped; an ID that is not found,
                 // or a Find error, yields null, which callers read as a missing item.
-                Outlook.RDOAppointmentItem result = (Outlook.RDOAppointmentItem)calendar.Items.Find("SELECT * from Folder WHERE EntryID = '" + (appointmentID ?? "").Replace("'", "''") + "'");
-                return result;
+                return (Outlook.RDOAppointmentItem)calendar.Items.Find("SELECT * from Folder WHERE EntryID = '" + (appointmentID ?? "").Replace("'", "''") + "'");
             }
             catch
             {
@@ -777,7 +774,7 @@ namespace Utility
                 // Reminders are suppressed on read-only calendars.
                 copyDataFromEventToRDOItem(M2Kevent, newItem, calendarID.nRight != M2KCalendarRight.READ);
 
-                int rdoTS = Util.datetime2Timestamp((DateTime)newItem.LastModificationTime);
+                int rdoTS = Util.datetime2Timestamp(newItem.LastModificationTime);
 
                 // The local modification time is stored together with the remote one so later
                 // passes can see which side changed.
@@ -845,7 +842,7 @@ namespace Utility
                     Log.Write(LogLevel.DEBUG, "addEventIntoCalendar: ss-6, item={0}", newItem);
                     copyDataFromEventToRDOItem(M2Kevent, newItem, calendarID.nRight != M2KCalendarRight.READ);
                     Log.Write(LogLevel.DEBUG, "addEventIntoCalendar: ss-7");
-                    int rdoTS = Util.datetime2Timestamp((DateTime)newItem.LastModificationTime);
+                    int rdoTS = Util.datetime2Timestamp(newItem.LastModificationTime);
                     Log.Write(LogLevel.DEBUG, "addEventIntoCalendar: ss-8, ts={0}", rdoTS);
                     IDMap.addEvent(newItem.EntryID, M2Kevent.nID, calendarID.sM2KCalendarID, calendarID.nType, M2Kevent.nLastModifyTime, rdoTS, null);
                     Log.Write(LogLevel.DEBUG, "addEventIntoCalendar: ss-9");
