@@ -179,12 +179,12 @@ namespace ChooseInstall
             // 删除这个key
 
             // x32
-            foreach (string[] aa in product_codes)
+            foreach (string[] codes in product_codes)
             {
                 // The first GUID of each pair is removed from the 32-bit view and the second from
                 // the 64-bit view, so the order inside each pair matters. Each GUID is wrapped in
                 // braces, so "9A03…" becomes "…\Uninstall\{9A03…}".
-                var registryKey = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\{" + aa[0] + "}";
+                var registryKey = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\{" + codes[0] + "}";
                 try
                 {
                     var key = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
@@ -203,9 +203,9 @@ namespace ChooseInstall
                 return;
             }
 
-            foreach (string[] aa in product_codes)
+            foreach (string[] codes in product_codes)
             {
-                var registryKey = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\{" + aa[1] + "}";
+                var registryKey = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\{" + codes[1] + "}";
                 try
                 {
                     var key = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
